@@ -1,0 +1,7 @@
+namespace Miveno.Scripts.Shared
+{
+    public enum GameState
+    {
+        Normal
+    }
+}
