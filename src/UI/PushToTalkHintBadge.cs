@@ -57,7 +57,7 @@ namespace Miveno.Scripts.UI
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
             canvas.sortingOrder = 40;
 
-            _root = new GameObject("Pill",
+            _root = new GameObject("Hint",
                 typeof(RectTransform), typeof(Image), typeof(HorizontalLayoutGroup), typeof(ContentSizeFitter), typeof(Shadow));
             var rt = (RectTransform)_root.transform;
             rt.SetParent(transform, false);

@@ -29,7 +29,7 @@ namespace Dissonance
             VoicePlayback playback = null;
             if (!player.isLocalPlayer)
             {
-                var go = new GameObject(player.PlayerId + " Voice", typeof(AudioSource));
+                var go = new GameObject(player.PlayerId + "Voice", typeof(AudioSource));
                 go.transform.SetParent(player.transform, false);
                 playback = go.AddComponent<VoicePlayback>();
                 playback.AudioSource = go.GetComponent<AudioSource>();

@@ -120,6 +120,8 @@ namespace UnityEngine
             var t = 2f * Vector3.Cross(axis, v);
             return v + q.w * t + Vector3.Cross(axis, t);
         }
+
+        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2}, {w:F2})";
     }
 
     public struct Color
