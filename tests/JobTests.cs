@@ -163,6 +163,9 @@ namespace Tests
             Assert.Equal(UiSkin.TextMain, Get<TMP_Text>("ItemLabel").color);
             Assert.Equal(1.25f, Get<Toggle>("Item").colors.highlightedColor.r);
             Assert.Same(sprite, Get<Image>("Handle").sprite);
+            UiSkin.SkinDropdown(null);
+            UiSkin.SkinDropdown(Get<TMP_Dropdown>("PlainDropdown"));
+            Assert.Equal(UiSkin.FieldBg, Get<Image>("PlainDropdown").color);
 
             var pixels = sprite.texture.GetPixels32();
             Assert.Equal(32, sprite.texture.width);

@@ -13,10 +13,6 @@ namespace Miveno.Scripts.AssetLibrary
             Instance = this;
         }
 
-        public void ToggleAssetLibraryUI()
-        {
-            if (Active) Deactivate();
-            else Activate();
-        }
+        public void ToggleAssetLibraryUI() => Toggle();
     }
 }

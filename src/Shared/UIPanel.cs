@@ -85,6 +85,15 @@ namespace Miveno
             SetActiveState(false);
         }
 
+        /// <summary>
+        /// Opens the panel if it is closed, else closes it.
+        /// </summary>
+        protected void Toggle()
+        {
+            if (Active) Deactivate();
+            else Activate();
+        }
+
         private IEnumerator DeactivateAfter(float delay)
         {
             yield return new WaitForSeconds(delay);

@@ -13,10 +13,6 @@ namespace Miveno.Scripts.UI
             Instance = this;
         }
 
-        public void ToggleMenu()
-        {
-            if (Active) Deactivate();
-            else Activate();
-        }
+        public void ToggleMenu() => Toggle();
     }
 }

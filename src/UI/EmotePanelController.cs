@@ -13,10 +13,6 @@ namespace Miveno.Scripts.UI
             Instance = this;
         }
 
-        public void ToggleEmotePanel()
-        {
-            if (Active) Deactivate();
-            else Activate();
-        }
+        public void ToggleEmotePanel() => Toggle();
     }
 }

@@ -13,10 +13,6 @@ namespace Miveno.Scripts.UI
             Instance = this;
         }
 
-        public void ToggleScreenshotUI()
-        {
-            if (Active) Deactivate();
-            else Activate();
-        }
+        public void ToggleScreenshotUI() => Toggle();
     }
 }

@@ -13,10 +13,6 @@ namespace Miveno.Scripts.UI
             Instance = this;
         }
 
-        public void ToggleTutorialWindow()
-        {
-            if (Active) Deactivate();
-            else Activate();
-        }
+        public void ToggleTutorialWindow() => Toggle();
     }
 }

@@ -13,10 +13,6 @@ namespace Miveno.Scripts.UI
             Instance = this;
         }
 
-        public void ToggleUIColoringObjSelectionMenu()
-        {
-            if (Active) Deactivate();
-            else Activate();
-        }
+        public void ToggleUIColoringObjSelectionMenu() => Toggle();
     }
 }

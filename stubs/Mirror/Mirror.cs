@@ -22,7 +22,6 @@ namespace Mirror
 
     public class NetworkBehaviour : MonoBehaviour
     {
-        public uint netId => GetComponent<NetworkIdentity>().netId;
         public bool isLocalPlayer => GetComponent<NetworkIdentity>().isLocalPlayer;
 
         public virtual void OnStartServer() { }

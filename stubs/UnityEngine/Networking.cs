@@ -26,7 +26,6 @@ namespace UnityEngine.Networking
         }
 
         public Result result { get; private set; }
-        public long responseCode { get; private set; }
 
         public void SetRequestHeader(string name, string value) => _headers[name] = value;
 
@@ -46,7 +45,6 @@ namespace UnityEngine.Networking
             try
             {
                 using var response = await Client.SendAsync(message);
-                responseCode = (long)response.StatusCode;
                 var text = await response.Content.ReadAsStringAsync();
                 if (downloadHandler != null) downloadHandler.text = text;
                 result = response.IsSuccessStatusCode ? Result.Success : Result.ProtocolError;
