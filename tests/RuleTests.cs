@@ -68,6 +68,14 @@ namespace Tests
         }
 
         [Fact]
+        public void Saved_microphone_is_applied_only_when_the_device_exists()
+        {
+            Start(device: "Studio-Mic");
+            Assert.Null(Voice.Comms.MicrophoneName);
+            Assert.Contains("Saved microphone 'Studio-Mic' not found", Log);
+        }
+
+        [Fact]
         public void Announcement_toggle_is_decided_on_the_server()
         {
             Start();
