@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using Dissonance;
 using Example;
 using Miveno;
@@ -237,7 +238,8 @@ namespace Tests
             var toCamera = Camera.main.transform.position - label.position;
             toCamera.y = 0f;
             Assert.Equal(0f, facing.y, 4);
-            Assert.Equal(1f, (facing.x * toCamera.x + facing.z * toCamera.z) / toCamera.magnitude, 4);
+            // The text's front is its -Z side, so its forward points away from the camera.
+            Assert.Equal(-1f, (facing.x * toCamera.x + facing.z * toCamera.z) / toCamera.magnitude, 4);
         }
 
         [Fact]
@@ -375,6 +377,12 @@ namespace Tests
             Assert.True(session.IAmPresenter);
             Assert.Equal("Vortrag", session.Title);
 
+            // Mirror hands a command its sender's connection: only the presenter's may end it.
+            Scene.SpawnPlayer("bob", false);
+            var cmdEnd = typeof(PresentationSession).GetMethod("CmdEnd", BindingFlags.Instance | BindingFlags.NonPublic);
+            cmdEnd.Invoke(session, new object[] { Scene.Connections["bob"] });
+            Assert.True(session.IsActive);
+
             var mp3 = Enumerable.Range(0, 20000).Select(i => (byte)i).ToArray();
             session.SendTurnAudio(1, mp3);
             Assert.Equal(mp3, audio);
@@ -382,9 +390,13 @@ namespace Tests
             Assert.False(session.IsActive);
 
             session.RequestBegin("anna", "Vortrag", "team1");
+            cmdEnd.Invoke(session, new object[] { Scene.Connections["anna"] });
+            Assert.False(session.IsActive);
+
+            session.RequestBegin("anna", "Vortrag", "team1");
             Scene.DespawnPlayer("anna");
             EngineHost.Frame();
-            Assert.Equal(2, ends);
+            Assert.Equal(3, ends);
             Assert.False(session.IsActive);
         }
     }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Text;
 using Miveno;
 using Miveno.Chatbots.Presentation;
 using Miveno.Chatbots.Team.Core;
@@ -150,6 +152,19 @@ namespace Tests
             EngineHost.Frame();
             Assert.True(result.Error);
             Assert.Null(result.version);
+
+            // A server that answers 200 without a config, empty or not JSON, fails the same way.
+            using var listener = new HttpListener();
+            listener.Prefixes.Add(Scene.Api.Url + "/");
+            listener.Start();
+            foreach (var body in new[] { "", "<html>" })
+            {
+                result = null;
+                listener.GetContextAsync().ContinueWith(t => t.Result.Response.Close(Encoding.UTF8.GetBytes(body), false));
+                controller.StartCoroutine(controller.GetServerVersionNumber(c => result = c));
+                EngineHost.Frame();
+                Assert.True(result.Error);
+            }
         }
 
         [Fact]

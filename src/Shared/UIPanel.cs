@@ -61,9 +61,10 @@ namespace Miveno
             }
         }
 
-        private void OnDestroy()
+        protected void OnDestroy()
         {
             OpenedPanels.Remove(this);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.OpenUIPanel, OnOpenUIPanel);
         }
 
         public void Activate()

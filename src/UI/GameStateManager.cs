@@ -17,9 +17,16 @@ namespace Miveno.Scripts.UI
             else
             {
                 Destroy(gameObject);
+                return;
             }
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.GameStateChanged, OnGameStateChanged);
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
+        }
+
+        private void OnDestroy()
+        {
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.GameStateChanged, OnGameStateChanged);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerObjectSpawned);
         }
 
         private void OnLocalPlayerObjectSpawned(object obj)

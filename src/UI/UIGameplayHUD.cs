@@ -74,6 +74,15 @@ namespace Miveno.Scripts.UI
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.AnnouncementStateChanged, OnAnnouncementStateChanged);
         }
 
+        private void OnDestroy()
+        {
+            base.OnDestroy();
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectSpawned, OnLocalPlayerSpawned);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.LocalPlayerObjectDestroyed, OnLocalPlayerDestroyed);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.MicStateChanged, OnMicStateChanged);
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.AnnouncementStateChanged, OnAnnouncementStateChanged);
+        }
+
         /// <summary>
         /// Runs on each local player spawn. Permissions go first so hidden buttons are settled
         /// before listeners and highlights are applied.

@@ -28,7 +28,7 @@ namespace Miveno.Scripts.UI
         {
             string apiUrl = Config.Instance.NetworkSettings.url + "/api/server_configs/1";
 
-            UnityWebRequest request = CreateUnityGetWebRequest(apiUrl);
+            using UnityWebRequest request = CreateUnityGetWebRequest(apiUrl);
             yield return request.SendWebRequest();
 
             if (IsRequestError(request))
@@ -37,11 +37,21 @@ namespace Miveno.Scripts.UI
             }
             else
             {
-                // Only the version is copied from the response; other fields are dropped.
-                ServerConfig serverConfig =
-                    JsonConvert.DeserializeObject<ServerConfig>(request.downloadHandler.text);
-                versionCallback?.Invoke(new ServerConfig
-                    { Error = false, version = serverConfig.version });
+                // Only the version is copied from the response; other fields are dropped. A body
+                // that holds no config (empty, null or not JSON) counts as a failure.
+                ServerConfig serverConfig;
+                try
+                {
+                    serverConfig =
+                        JsonConvert.DeserializeObject<ServerConfig>(request.downloadHandler.text);
+                }
+                catch (JsonException)
+                {
+                    serverConfig = null;
+                }
+                versionCallback?.Invoke(serverConfig == null
+                    ? new ServerConfig { Error = true }
+                    : new ServerConfig { Error = false, version = serverConfig.version });
             }
         }
 
@@ -66,7 +76,7 @@ namespace Miveno.Scripts.UI
 
             // JsonUtility serialises only fields it supports, so the body carries what
             // ServerConfig exposes that way.
-            UnityWebRequest request = CreateUnityPatchWebRequest(JsonUtility.ToJson(serverConfig));
+            using UnityWebRequest request = CreateUnityPatchWebRequest(JsonUtility.ToJson(serverConfig));
             Debug.Log(JsonUtility.ToJson(serverConfig));
 
             yield return request.SendWebRequest();

@@ -23,9 +23,9 @@ namespace Miveno.Scripts.Utility
             Vector3 directionToCamera = mainCamera.transform.position - transform.position;
             // Flattened to the horizontal plane so the text turns only around Y and stays upright.
             directionToCamera.y = 0; 
-            // This faces the camera's direction, which is the opposite of the speaking icon's
-            // rotation above.
-            transform.rotation = Quaternion.LookRotation(directionToCamera);
+            // Points away from the camera, as the speaking icon above does, so the text's front
+            // faces it and reads unmirrored.
+            transform.rotation = Quaternion.LookRotation(-directionToCamera);
         }
     }
 }

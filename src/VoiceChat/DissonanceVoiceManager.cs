@@ -100,6 +100,11 @@ namespace Miveno.Scripts.VoiceChat
             EventHub.Instance.SubscribeGlobalEvent(EGlobalEvent.MicDeviceChanged, OnMicDeviceChanged);
         }
 
+        private void OnDestroy()
+        {
+            EventHub.Instance.UnsubscribeGlobalEvent(EGlobalEvent.MicDeviceChanged, OnMicDeviceChanged);
+        }
+
         public void ToggleMute()
         {
             if (Comms == null)

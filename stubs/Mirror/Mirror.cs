@@ -1,6 +1,7 @@
 // Stand-in for Mirror networking in host mode, without a weaver: a command call runs its server body
-// at once and an RPC runs on this one client. Spawning registers the identity in NetworkServer.spawned
-// with a new netId and calls OnStartServer and OnStartClient; destroying it removes it again.
+// at once, with no sender connection, and an RPC runs on this one client. Spawning registers the
+// identity in NetworkServer.spawned with a new netId and calls OnStartServer and OnStartClient;
+// destroying it removes it again.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
@@ -28,6 +28,9 @@ namespace UnityEngine.Networking
         public Result result { get; private set; }
 
         public void SetRequestHeader(string name, string value) => _headers[name] = value;
+
+        // The handlers hold managed buffers only, so there is nothing native to release.
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest() =>
             new UnityWebRequestAsyncOperation { task = Send() };

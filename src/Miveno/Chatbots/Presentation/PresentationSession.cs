@@ -126,9 +126,10 @@ namespace Miveno.Chatbots.Presentation
         }
 
         [Command(requiresAuthority = false)]
-        private void CmdEnd()
+        private void CmdEnd(NetworkConnectionToClient sender = null)
         {
-            if (!_active) return;
+            // Only the presenter's client may end it; a call made on the server itself has no sender.
+            if (!_active || (sender != null && (sender.identity == null || sender.identity.netId != _presenterNetId))) return;
             _active = false;
             _presenterNetId = 0;
             _presenterName = "";
