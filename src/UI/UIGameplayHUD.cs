@@ -122,11 +122,11 @@ namespace Miveno.Scripts.UI
         private void OnMicStateChanged(object obj)
         {
             // The cast throws if the event is dispatched without a bool payload.
-            var isActive = (bool)obj;
+            var isMuted = (bool)obj;
 
-            Debug.Log("Mic Mute State Changed: " + isActive);
-            microphoneImage.sprite = isActive ? mutedMicrophoneSprite : unmutedMicrophoneSprite;
-            ChangeButtonHighlight(!isActive, microphoneButton);
+            Debug.Log("Mic Mute State Changed: " + isMuted);
+            microphoneImage.sprite = isMuted ? mutedMicrophoneSprite : unmutedMicrophoneSprite;
+            ChangeButtonHighlight(!isMuted, microphoneButton);
         }
         
         /// <summary>
