@@ -152,9 +152,9 @@ namespace Miveno.Chatbots.Presentation
         }
 
         [ClientRpc]
-        private void RpcTurnText(int turnId, string cid, string spk, string raw, bool audioExpected, uint avatarNetId)
+        private void RpcTurnText(int turnId, string characterId, string speakerName, string rawText, bool audioExpected, uint avatarNetId)
         {
-            OnTurnText?.Invoke(turnId, cid, spk, raw, audioExpected, avatarNetId);
+            OnTurnText?.Invoke(turnId, characterId, speakerName, rawText, audioExpected, avatarNetId);
         }
 
         [ClientRpc]
