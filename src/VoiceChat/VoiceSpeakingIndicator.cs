@@ -189,7 +189,7 @@ namespace Miveno.Scripts.VoiceChat
                     Color32 c = body;
 
                     // White wave bars.
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < barCx.Length; i++)
                     {
                         // Each bar is 6 px wide, centred at 22, 32 and 42, and as tall as barH
                         // around the centre row.
